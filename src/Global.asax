@@ -1,0 +1,1 @@
+<%@ Application Codebehind="WebApiApplication.cs" Inherits="backManament_aspnet.WebApiApplication" Language="C#" %>
