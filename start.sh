@@ -39,9 +39,34 @@ fi
 # 3. build the site (into src/bin, which the host loads)
 dotnet build src/backManament_aspnet.csproj -nologo -v q
 
-# 4. the database side
+# 4. the database side: PostgreSQL (its own cluster in run/pgdata, port 5433) with a fresh User_DB from
+#    db/User_DB.sql, owned by the login that Web.config names, and the SQL Server stand-in on 127.0.0.1:1433
 mkdir -p "$RUN/nginx-tmp"
-# (PostgreSQL, the schema and the SQL Server stand-in start here)
+CONN=$(grep -o 'connectionString="[^"]*"' src/Web.config)
+DB_NAME=$(sed -n 's/.*Initial Catalog=\([^;"]*\).*/\1/p' <<< "$CONN")
+DB_USER=$(sed -n 's/.*User ID=\([^;"]*\).*/\1/p' <<< "$CONN")
+DB_PWD=$(sed -n 's/.*Password=\([^;"]*\).*/\1/p' <<< "$CONN")
+PGPORT=5433
+install -d -o postgres /var/run/postgresql
+if [ ! -f "$RUN/pgdata/PG_VERSION" ]; then
+  install -d -o postgres -m 700 "$RUN/pgdata"
+  su postgres -c "$PGBIN/initdb -D '$RUN/pgdata' -U postgres --auth-local=trust --auth-host=scram-sha-256" >/dev/null
+fi
+su postgres -c "$PGBIN/pg_ctl -D '$RUN/pgdata' -l '$RUN/pgdata/server.log' -w start \
+  -o '-p $PGPORT -c listen_addresses=127.0.0.1 -c unix_socket_directories=/var/run/postgresql'" >/dev/null
+su postgres -c "psql -q -X -p $PGPORT -d postgres -v ON_ERROR_STOP=1" <<SQL
+drop database if exists "$DB_NAME" with (force);
+do \$\$ begin
+  if not exists (select from pg_roles where rolname = '$DB_USER') then create role "$DB_USER"; end if;
+end \$\$;
+alter role "$DB_USER" with login password '$DB_PWD';
+create database "$DB_NAME" owner "$DB_USER";
+SQL
+{ echo "set role \"$DB_USER\";"; cat db/User_DB.sql; } | su postgres -c "psql -q -X -p $PGPORT -d '$DB_NAME' -v ON_ERROR_STOP=1"
+dotnet build stubs/SqlServer/SqlServer.csproj -nologo -v q
+dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll 1433 "Host=127.0.0.1;Port=$PGPORT" > "$RUN/sqlserver.log" 2>&1 &
+echo $! > "$RUN/sqlserver.pid"
+wait_for bash -c 'exec 3<>/dev/tcp/127.0.0.1/1433'
 
 # 5. the host: fastcgi-mono-server4 behind nginx on 127.0.0.1:8080
 fastcgi-mono-server4 /applications=/:"$ROOT/src/" /socket=tcp:127.0.0.1:9000 > "$RUN/mono.log" 2>&1 &
