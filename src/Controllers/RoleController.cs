@@ -179,7 +179,7 @@ namespace backManament_aspnet.Controllers
                 Dictionary<string, Object> parameters = new Dictionary<string, Object>();
                 parameters.Add("@id", id);
                 parameters.Add("@name", name);
-                bool result = dbHelper.Execute("updateRole_proc", parameters, CommandType.StoredProcedure);
+                Object result = dbHelper.ExecuteOfValue("updateRole_proc", parameters, CommandType.StoredProcedure);
 
                 string resultMsg = result.ToString() ?? string.Empty;
 
@@ -190,11 +190,11 @@ namespace backManament_aspnet.Controllers
                 }
                 else if (resultMsg == "success")
                 {
-                    dataResult.Message = "更改权限失败";
+                    dataResult.Message = "更改权限成功";
                 }
                 else
                 {
-                    dataResult.Message = "更改权限成功";
+                    dataResult.Message = "更改权限失败";
                     dataResult.Result = false;
                 }
             }

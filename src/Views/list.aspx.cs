@@ -1,5 +1,6 @@
 using backManament_aspnet.Models;
 using backManament_aspnet.Utilities;
+using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -98,10 +99,7 @@ namespace backManament_aspnet.Views
             {
                 ShowMessage.Alert($"登录请求报错");
             }
-            Response.Write(new JsonNetResult()
-            {
-                Data = dataResult
-            });
+            Response.Write(JsonConvert.SerializeObject(dataResult));
 
         }
 
@@ -121,9 +119,9 @@ namespace backManament_aspnet.Views
                 Dictionary<string, Object> parameters = new Dictionary<string, Object>();
                 parameters.Add("@account", text_account.Text);
 
-                Object result = dbHelper.ExecuteOfValue(sqlText, parameters, System.Data.CommandType.Text);
+                bool result = dbHelper.Execute(sqlText, parameters, System.Data.CommandType.Text);
 
-                if (result != null)
+                if (!result)
                 {
                     dataResult.Message = "删除失败";
                 }
@@ -139,11 +137,38 @@ namespace backManament_aspnet.Views
                 dataResult.Data = null;
                 dataResult.Result = false;
             }
+            ShowMessage.Alert(dataResult.Message);
         }
 
         protected void Update_Click(object sender, EventArgs e)
         {
-            
+            DataResult<string> dataResult = new DataResult<string>();
+            try
+            {
+                if (string.IsNullOrEmpty(text_account.Text))
+                {
+                    ShowMessage.Alert("输入不能为空");
+                    return;
+                }
+
+                //构建sql
+                string sqlText = string.Format($"update [User_DB].[dbo].[user_tb] set u_name=@name,u_tel=@tel where u_account=@account");
+                Dictionary<string, Object> parameters = new Dictionary<string, Object>();
+                parameters.Add("@account", text_account.Text);
+                parameters.Add("@name", text_name.Text);
+                parameters.Add("@tel", text_tel.Text);
+
+                bool result = dbHelper.Execute(sqlText, parameters, System.Data.CommandType.Text);
+
+                dataResult.Message = result ? "更改成功" : "更改失败";
+            }
+            catch (Exception ex)
+            {
+                dataResult.Message = ex.Message;
+                dataResult.Data = null;
+                dataResult.Result = false;
+            }
+            ShowMessage.Alert(dataResult.Message);
         }
     }
 }
