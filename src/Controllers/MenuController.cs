@@ -203,6 +203,7 @@ namespace backManament_aspnet.Controllers
                 if (!result)
                 {
                     dataResult.Message = "删除失败";
+                    dataResult.Result = false;
                 }
                 else
                 {

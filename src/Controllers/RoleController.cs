@@ -113,9 +113,8 @@ namespace backManament_aspnet.Controllers
                     userRole.Name = dr["r_name"].ToString();
 
                     dataResult.Data.Add(userRole);
-                    dataResult.Message = "查询成功";
-
                 }
+                dataResult.Message = "查询成功";
             }
             catch (Exception ex)
             {
@@ -149,6 +148,7 @@ namespace backManament_aspnet.Controllers
                 if (!result)
                 {
                     dataResult.Message = "删除失败";
+                    dataResult.Result = false;
                 }
                 else
                 {

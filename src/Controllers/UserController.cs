@@ -349,6 +349,7 @@ namespace backManament_aspnet.Controllers
                 param.Add("@account", account);                
                 bool result = dbHelper.Execute(sql, param, CommandType.Text);
                 res.Message = result ? "删除成功" : "删除失败";
+                res.Result = result;
             }
             catch (Exception e)
             {

@@ -97,6 +97,9 @@ namespace backManament_aspnet.Views
             }
             catch (Exception ex)
             {
+                dataResult.Message = ex.Message;
+                dataResult.Data = null;
+                dataResult.Result = false;
                 ShowMessage.Alert($"登录请求报错");
             }
             Response.Write(JsonConvert.SerializeObject(dataResult));
