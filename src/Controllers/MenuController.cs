@@ -88,7 +88,7 @@ namespace backManament_aspnet.Controllers
         /// 获取信息
         /// </summary>
         [AcceptVerbs("Get", "Post", "OPTIONS"), ActionName("menu-list")]
-        public ActionResult GetRoleList(string id, string name, string menuAction, string parentId)
+        public ActionResult GetMenuList(string id, string name, string menuAction, string parentId)
         {
             DataResult<List<Menu>> dataResult = new DataResult<List<Menu>>();
             dataResult.Data = new List<Menu>();
@@ -144,7 +144,7 @@ namespace backManament_aspnet.Controllers
         /// 获取目录信息
         /// </summary>
         [AcceptVerbs("Get", "Post", "OPTIONS"), ActionName("menu-tree-list")]
-        public ActionResult GetRoleParentList(string name, string menuAction, string parentId)
+        public ActionResult GetMenuTreeList(string name, string menuAction, string parentId)
         {
             DataResult<List<Menu>> dataResult = new DataResult<List<Menu>>();
             dataResult.Data = new List<Menu>();
@@ -224,7 +224,7 @@ namespace backManament_aspnet.Controllers
         }
 
         [AcceptVerbs("Get", "Post", "OPTIONS"), ActionName("delete-nodeId")]
-        public ActionResult DeleteParentId(string id, string name, string menuAction, string parentId)
+        public ActionResult DeleteMenuNode(string id, string name, string menuAction, string parentId)
         {
             DataResult<string> dataResult = new DataResult<string>();
 
@@ -271,7 +271,7 @@ namespace backManament_aspnet.Controllers
         }
 
         [AcceptVerbs("Get", "Post", "OPTIONS"), ActionName("update-menu")]
-        public ActionResult UpdateUser(string id, string name, string menuAction, string parentId)
+        public ActionResult UpdateMenu(string id, string name, string menuAction, string parentId)
         {
             DataResult<string> dataResult = new DataResult<string>();
 

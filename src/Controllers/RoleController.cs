@@ -170,7 +170,7 @@ namespace backManament_aspnet.Controllers
 
         //change the role
         [AcceptVerbs("Get", "Post", "OPTIONS"), ActionName("update-role")]
-        public ActionResult UpdateUser(string id, string name)
+        public ActionResult UpdateRole(string id, string name)
         {
             DataResult<string> dataResult = new DataResult<string>();
 
