@@ -27,7 +27,7 @@ namespace backManament_aspnet.Utilities
         /// </summary>
         public bool Execute(string sqlText, Dictionary<string, object> parameters = null, CommandType type = CommandType.Text)
         {
-            bool options = true;
+            bool result = true;
             SqlConnection conn = null;
             SqlCommand command = null;
 
@@ -47,7 +47,7 @@ namespace backManament_aspnet.Utilities
                                 command.Parameters.AddWithValue(key, parameters[key]);
                             }
                         }
-                        options = command.ExecuteNonQuery() > 0;
+                        result = command.ExecuteNonQuery() > 0;
                     }
                 }
 
@@ -60,7 +60,7 @@ namespace backManament_aspnet.Utilities
             {
                 Dispose(conn, command);
             }
-            return options;
+            return result;
         }
 
         public DataRow ExecuteReader(string sqlText, Dictionary<string, object> parameters = null, CommandType type = CommandType.Text)
@@ -121,7 +121,7 @@ namespace backManament_aspnet.Utilities
 
         public Object ExecuteOfValue(string sqlText, Dictionary<string, object> parameters = null, CommandType type = CommandType.Text)
         {
-            Object options = null;
+            Object result = null;
             SqlConnection conn = null;
             SqlCommand command = null;
 
@@ -141,7 +141,7 @@ namespace backManament_aspnet.Utilities
                                 command.Parameters.AddWithValue(key, parameters[key]);
                             }
                         }
-                        options = command.ExecuteScalar();
+                        result = command.ExecuteScalar();
                     }
                 }
 
@@ -154,7 +154,7 @@ namespace backManament_aspnet.Utilities
             {
                 Dispose(conn, command);
             }
-            return options;
+            return result;
         }
 
         private void Dispose(SqlConnection conn = null, SqlCommand command = null)
